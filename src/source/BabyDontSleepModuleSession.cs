@@ -1,0 +1,5 @@
+namespace Celeste.Mod.BabyDontSleep;
+
+public class BabyDontSleepModuleSession : EverestModuleSession
+{
+}
