@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Celeste.Mod.BabyDontSleep;
 using Microsoft.Xna.Framework;
 using Monocle;
 
