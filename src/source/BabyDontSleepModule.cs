@@ -280,8 +280,7 @@ public class BabyDontSleepModule : EverestModule
             }
             else if (self.CanUnDuck)
             {
-                var canUnDuck = self.CanUnDuck;
-                if (canUnDuck && self.WallJumpCheck(1))
+                if (self.WallJumpCheck(1))
                 {
                     if (self.Facing == Facings.Right && Input.GrabCheck &&
                         !SaveData.Instance.Assists.NoGrabbing && self.Stamina > 0f && self.Holding == null &&
@@ -298,7 +297,7 @@ public class BabyDontSleepModule : EverestModule
                         self.WallJump(-1);
                     }
                 }
-                else if (canUnDuck && self.WallJumpCheck(-1))
+                else if (self.WallJumpCheck(-1))
                 {
                     if (self.Facing == Facings.Left && Input.GrabCheck &&
                         !SaveData.Instance.Assists.NoGrabbing && self.Stamina > 0f && self.Holding == null &&
